@@ -2027,7 +2027,7 @@ class Form1 : Form
 		string[] lines = new string[100];
 		for (int i = 0; i < 100; i++)
 		{
-			lines[i] = string.Join(',', this.hash_table[i]);
+			lines[i] = string.Join(",", this.hash_table[i]);
 		}
 		File.WriteAllLines(".\\#hash_table.txt", lines);
 	}
@@ -2332,8 +2332,8 @@ class Form1 : Form
 	private void write_button_click(object? sender, MouseEventArgs e)
 	{
 		this.current_block.word = this.word_box.Text;
-		this.current_block.questions = this.question_box.Text.Split("\r\n").ToList();
-		this.current_block.answers = this.answer_box.Text.Split("\r\n").ToList();
+		this.current_block.questions = this.question_box.Text.Split(new[] { "\r\n" }, StringSplitOptions.None).ToList();
+		this.current_block.answers = this.answer_box.Text.Split(new[] { "\r\n" }, StringSplitOptions.None).ToList();
 		this.remove_edit_screen();
 		phase = this.previous_phase;
 		this.BackColor = Global.backColor;
@@ -2347,8 +2347,8 @@ class Form1 : Form
 	{
 		data_block a = new data_block();
 		a.word = this.word_box.Text;
-		a.questions = this.question_box.Text.Split("\r\n").ToList();
-		a.answers = this.answer_box.Text.Split("\r\n").ToList();
+		a.questions = this.question_box.Text.Split(new[] { "\r\n" }, StringSplitOptions.None).ToList();
+		a.answers = this.answer_box.Text.Split(new[] { "\r\n" }, StringSplitOptions.None).ToList();
 		a.ox = "";
 		a.calc_score();
 		a.original_index = this.data_block_list.Count();
@@ -2388,8 +2388,8 @@ class Form1 : Form
 	{
 		//書き込みボタン押しても行末の改行消えるからおｋ
 		bool switch_on = true;
-		string[] questions = this.question_box.Text!.Split("\r\n");
-		string[] answers = this.answer_box.Text!.Split("\r\n");
+		string[] questions = this.question_box.Text!.Split(new[] { "\r\n" }, StringSplitOptions.None);
+		string[] answers = this.answer_box.Text!.Split(new[] { "\r\n" }, StringSplitOptions.None);
 		if (this.question_box.Text.Length == 0 || this.question_box.Text[this.question_box.Text.Length - 1] != '.')
 		{
 			switch_on = false;
@@ -2548,8 +2548,8 @@ class Form1 : Form
 	/// </summary>
 	private void edit_box_grow()
 	{
-		int questions = (question_box.Text.Split("\r\n").Length) * (Global.font.Height + 1);
-		int answers = (answer_box.Text.Split("\r\n").Length) * (Global.font.Height + 1);
+		int questions = (question_box.Text.Split(new[] { "\r\n" }, StringSplitOptions.None).Length) * (Global.font.Height + 1);
+		int answers = (answer_box.Text.Split(new[] { "\r\n" }, StringSplitOptions.None).Length) * (Global.font.Height + 1);
 		int question_height = (this.ClientSize.Height - 2 * this.word_box.Height) / 2;
 		int answer_height = (this.ClientSize.Height - 2 * this.word_box.Height) / 2;
 
@@ -3065,7 +3065,7 @@ class Form1 : Form
 		{
 			return;
 		}
-		foreach (var (_, player) in media_player_dict)
+		foreach (var player in media_player_dict.Values)
 		{
 			player.Dispose();
 		}
@@ -3529,14 +3529,14 @@ class Form1 : Form
 		NativeMethods.write_ini("window", "Width", base.Width.ToString());
 		NativeMethods.write_ini("window", "Height", base.Height.ToString());
 		NativeMethods.write_ini("window", "透明度", Global.Opacity.ToString());
-		string file_list = string.Join(',', Global.exclusive_files);
+		string file_list = string.Join(",", Global.exclusive_files);
 		NativeMethods.write_ini("file", "問題ファイルとして扱わないファイル", file_list);
 		NativeMethods.write_ini("listBox", "SelectedIndex", Global.SelectedIndex.ToString());
 		NativeMethods.write_ini("listBox", "SelectedItem", Global.SelectedItem);
 		NativeMethods.write_ini("timer", "auto mode の interval", Global.auto_interval.ToString());
 		NativeMethods.write_ini("撮影", "gif アニメ撮影の interval", Global.caputure_interval.ToString());
 		NativeMethods.write_ini("撮影", "gif アニメ撮影の画像枚数の上限", Global.caputure_max.ToString());
-		string exclusive_keywords = string.Join(',', Global.exclusive_keywords);
+		string exclusive_keywords = string.Join(",", Global.exclusive_keywords);
 		NativeMethods.write_ini("撮影", "検索しない単語", exclusive_keywords);
 		NativeMethods.write_ini("撮影", "検索に採用する最小の単語の長さ", Global.minimum_keyword_length.ToString());
 	}
@@ -3624,7 +3624,7 @@ class Form1 : Form
 		{
 			Global.caputure_max = 1;
 		}
-		string default_keywords = string.Join(',',
+		string default_keywords = string.Join(",",
 			"difficult", "sometimes", "different", "successfully", "particular",
 			"described", "knowledge", "effective", "respectively",  "significantly",
 			"similarly"
