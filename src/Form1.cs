@@ -957,7 +957,7 @@ class Form1 : Form
 					{
 						try
 						{
-							this.bitmap = new Bitmap(".\\image\\" + filename);
+							this.bitmap = new Bitmap(Path.GetFullPath(".\\image\\" + filename));
 						}
 						catch
 						{
@@ -1008,7 +1008,7 @@ class Form1 : Form
 					{
 						try
 						{
-							this.bitmap = new Bitmap(".\\cache\\" + hide_filename);
+							this.bitmap = new Bitmap(Path.GetFullPath(".\\cache\\" + hide_filename));
 						}
 						catch
 						{
@@ -1061,7 +1061,7 @@ class Form1 : Form
 							{
 								// Writing the cache is best effort; if saving fails, the copy in
 								// memory is still used for this session.
-								this.bitmap.Save(".\\cache\\" + hide_filename);
+								this.bitmap.Save(Path.GetFullPath(".\\cache\\" + hide_filename));
 							}
 							catch
 							{
@@ -1301,7 +1301,7 @@ class Form1 : Form
 					{
 						try
 						{
-							this.bitmap = new Bitmap(".\\image\\" + filename);
+							this.bitmap = new Bitmap(Path.GetFullPath(".\\image\\" + filename));
 						}
 						catch
 						{
@@ -1798,8 +1798,8 @@ class Form1 : Form
 					}
 					else if (((int)e.KeyCode) >= ((int)Keys.D0) && ((int)e.KeyCode) <= ((int)Keys.D9))
 					{
-						KeysConverter kc = new KeysConverter();
-						string temp0 = kc.ConvertToString(e.KeyCode)!.ToUpper();
+						// Keys.D0 to D9 are the codes of '0' to '9'; Mono's KeysConverter names them "D0" to "D9".
+						string temp0 = ((char)e.KeyCode).ToString();
 						string temp1 = this.current_block.answers[0][0].ToString().ToUpper();
 						if (temp0 == temp1)
 						{
@@ -3720,12 +3720,12 @@ class Form1 : Form
 				this.bitmap_list.Clear();
 				try//↓なぜか完成時につまることがある
 				{
-					this.bitmapDict["screen_shot.gif"] = new Bitmap(".\\screen_shot.gif");
+					this.bitmapDict["screen_shot.gif"] = new Bitmap(Path.GetFullPath(".\\screen_shot.gif"));
 				}
 				catch
 				{
 					System.Threading.Thread.Sleep(50);
-					this.bitmapDict["screen_shot.gif"] = new Bitmap(".\\screen_shot.gif");
+					this.bitmapDict["screen_shot.gif"] = new Bitmap(Path.GetFullPath(".\\screen_shot.gif"));
 				}
 				System.Threading.Thread.Sleep(50);
 				StartTempProblem("screen_shot.gif.");
@@ -3753,7 +3753,7 @@ class Form1 : Form
 				  bitmap.Size);
 		if (otherScreenShot)
 		{
-			bitmap.Save(".\\screen_shot.png");
+			bitmap.Save(Path.GetFullPath(".\\screen_shot.png"));
 
 			bitmapDict["screen_shot.png"] = bitmap;
 			System.Threading.Thread.Sleep(50);
@@ -4150,27 +4150,31 @@ class Form1 : Form
 			if (i == 0)
 			{
 				bw.Write(ReadBytes(ms, 6));     //ヘッダ
-
-				byte[] temp = ReadBytes(ms, 7);
-				if ((temp[4] & 0x80) != 0)
-				{
-					gcTableSize = temp[4] & 0x07;
-					hasGCTable = true;
-				}
-				else
-				{
-					hasGCTable = false;
-				}
+			}
+			else
+			{
+				ms.Position += 6;      //ヘッダを飛ばす
+			}
+			// Every frame's own logical screen descriptor tells whether it has a global table and
+			// its size, since the palettes differ from frame to frame.
+			byte[] temp = ReadBytes(ms, 7);
+			if ((temp[4] & 0x80) != 0)
+			{
+				gcTableSize = temp[4] & 0x07;
+				hasGCTable = true;
+			}
+			else
+			{
+				hasGCTable = false;
+			}
+			if (i == 0)
+			{
 				// Keeps the colour-resolution bits but clears the global table flag and size; each
 				// frame carries its own table below.
 				temp[4] = (byte)(temp[4] & 0x78);   //グローバルカラーテーブル無し
 				bw.Write(temp);
 
 				bw.Write(GetApplicationExtension(loopCount));
-			}
-			else
-			{
-				ms.Position += 13;      //0x21 0xf9 0x04 0x00 0x00 0x00 0x00 0x00 0x2c 0x00 0x00 0x00 0x00を飛ばす
 			}
 			byte[] colorTable = null;
 			if (hasGCTable)
@@ -4183,14 +4187,16 @@ class Form1 : Form
 				ms.Position += 8;   //0x21 0xf9 0x04 0x01 0x32 0x32 0x32 0x00 を飛ばす
 			}
 			byte[] imageDescriptor = ReadBytes(ms, 10);
-			if (!hasGCTable)
+			// A frame's own local table takes the place of its global one, so that each frame
+			// gets one table.
+			if ((imageDescriptor[9] & 0x80) != 0)
 			{
-				if ((imageDescriptor[9] & 0x80) == 0)
-				{
-					throw new Exception("Not found color table.");
-				}
 				gcTableSize = imageDescriptor[9] & 0x07;
 				colorTable = ReadBytes(ms, (int)Math.Pow(2, gcTableSize + 1) * 3);
+			}
+			else if (!hasGCTable)
+			{
+				throw new Exception("Not found color table.");
 			}
 			// Marks the image descriptor as having a local colour table of the given size.
 			imageDescriptor[9] = (byte)(imageDescriptor[9] | 0x80 | gcTableSize);
