@@ -139,6 +139,24 @@ sealed class App : IDisposable
 		Call("WM_CLICK", Form, new MouseEventArgs(button, 1, x, y, 0));
 	}
 
+	/// <summary>Clicks the menu item with the given text, after showing the menu as the pointer does.</summary>
+	public void Menu(string text)
+	{
+		Call("WM_MOVE", Form, new MouseEventArgs(MouseButtons.None, 0, 100, 5, 0));
+		Menu(Get<MenuStrip>("menuStrip").Items, text).PerformClick();
+	}
+
+	static ToolStripItem Menu(ToolStripItemCollection items, string text)
+	{
+		foreach (ToolStripItem item in items)
+		{
+			if (item.Text == text) return item;
+			var inner = item is ToolStripMenuItem menu ? Menu(menu.DropDownItems, text) : null;
+			if (inner != null) return inner;
+		}
+		return null;
+	}
+
 	/// <summary>Draws the form's card, as WM_PAINT draws it on the screen, into a bitmap.</summary>
 	public System.Drawing.Bitmap Render()
 	{
