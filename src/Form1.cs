@@ -2984,6 +2984,7 @@ class Form1 : Form
 			this.current_list = "data_block";
 			this.rest_question = Global.rest_question;
 			this.current_index = 0;
+			this.next_index = 1;
 		}
 		this.remove_search_screen();
 		if (this.previous_phase == "list_box")
