@@ -113,6 +113,10 @@ sealed class App : IDisposable
 
 	public static void Press(Form dialog, string button) => Find<Button>(dialog, b => b.Text == button).PerformClick();
 
+	/// <summary>A mouse click on a control, which raises its MouseClick event.</summary>
+	public static void MouseClick(Control control) =>
+		typeof(Control).GetMethod("OnMouseClick", Any).Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0) });
+
 	/// <summary>Answers the next file dialog with the given path.</summary>
 	public static void ChooseFile(string path) => OnDialog(d =>
 	{
