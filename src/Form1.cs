@@ -2674,6 +2674,7 @@ class Form1 : Form
 		ColorDialog colorDialog = new ColorDialog();
 		if (colorDialog.ShowDialog() == DialogResult.OK)
 		{
+			Global.backColor = colorDialog.Color;
 			this.BackColor = colorDialog.Color;
 			this.Invalidate();
 		}
