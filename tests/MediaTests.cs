@@ -18,7 +18,7 @@ public class MediaTests
 	/// <summary>Black text in a large plain font on white, as OCR reads it best.</summary>
 	public static Bitmap Text(string text)
 	{
-		var bitmap = new Bitmap(900, 120);
+		var bitmap = new Bitmap(1600, 120);
 		using (var g = Graphics.FromImage(bitmap))
 		using (var font = new Font(FontFamily.GenericSansSerif, 40))
 		{
