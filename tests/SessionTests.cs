@@ -106,3 +106,24 @@ public class StudyRuleTests
 		}
 	}
 }
+
+public class AutoModeTests
+{
+	[Fact]
+	public void Auto_mode_opens_the_file_and_shows_answers_on_the_timer_without_marks_until_a_key()
+	{
+		using (var app = new App(("a.txt", "apple\nq.\na.\n\ndog\nq.\na.\n\n"), ("ini.ini", "[timer]\nauto mode の interval=100\n")))
+		{
+			app.Start();
+			app.ListKey(Keys.Control | Keys.A);
+			App.WaitFor(() => app.Phase == "answer");
+			Assert.Contains("(auto実行中)", app.Form.Text);
+			App.WaitFor(() => app.Phase == "answer" && app.Card.word == "dog");
+			app.Key(Keys.Z);
+			Assert.Equal("a.txt", app.Form.Text);
+			App.Pump(300);
+			Assert.Equal("question", app.Phase);
+			Assert.Equal("", app.Card.ox);
+		}
+	}
+}
