@@ -461,6 +461,8 @@ class Form1 : Form
 			this.summon_block_list = new List<data_block>();
 			this.media_player_dict = new Dictionary<string, MediaPlayer>();
 			this.Controls.Remove(this.listBox);
+			// The keys of the session go to the form; Mono leaves the focus with a removed control.
+			this.Focus();
 			this.current_block = this.data_block_list[0];
 			this.check_dupulicate_problem();
 			this.current_list = "data_block";
@@ -2445,6 +2447,7 @@ class Form1 : Form
 		this.Controls.Remove(this.trackBar);
 		this.VerticalScroll.Value = 0;//飛ばして入力するとき大変なので
 		this.AutoScroll = false;
+		this.Focus();
 	}
 	Button? ok_button = null;
 	Button? append_button = null;
@@ -3038,6 +3041,7 @@ class Form1 : Form
 		this.Controls.Remove(this.trackBar);
 		this.VerticalScroll.Value = 0;//飛ばして入力するとき大変なので
 		this.AutoScroll = false;
+		this.Focus();
 	}
 	private bool is_sound_filename(string str)
 	{
