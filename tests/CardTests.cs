@@ -20,6 +20,7 @@ public class CardTests
 			Assert.Contains(ok, app.Form.Controls.Cast<Control>());
 			app.Key(Keys.Control | Keys.S);
 			Assert.Equal("question", app.Phase);
+			Assert.True(app.Form.Focused);
 			Assert.Equal(new[] { "りんご", "red." }, app.Card.questions);
 
 			app.Key(Keys.Control | Keys.C);

@@ -63,6 +63,7 @@ public class SearchTests
 			app.Get<List<TextBox>>("search_box_list")[0].Text = "test";
 			app.Key(Keys.Enter);
 			Assert.Equal("question", app.Phase);
+			Assert.True(app.Form.Focused);
 			Assert.Equal("テスト", app.Card.word);
 			app.Key(Keys.Z);
 			Assert.Equal("list_box", app.Phase);

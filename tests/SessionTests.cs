@@ -16,6 +16,7 @@ public class SessionTests
 			app.Start();
 			app.Open("a.txt");
 			Assert.Equal("question", app.Phase);
+			Assert.True(app.Form.Focused);
 			Assert.Equal("apple", app.Card.word);
 			app.Key(Keys.Z);
 			Assert.Equal("dog", app.Card.word);
