@@ -3712,6 +3712,7 @@ class Form1 : Form
 			if (!this.screen_shot_gif || this.bitmap_list.Count >= Global.caputure_max)
 			{
 				this.timer.Stop();
+				this.timer.Interval = Global.auto_interval;
 				this.screen_shot_gif_sw = false;
 				this.screen_shot_gif = false;
 				this.Opacity = (10 - Global.Opacity) / 10d;
