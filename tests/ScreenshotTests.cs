@@ -35,6 +35,13 @@ public class ScreenshotTests
 				Assert.True(gif.GetFrameCount(System.Drawing.Imaging.FrameDimension.Time) >= 2);
 				Assert.Equal(app.Form.Size, gif.Size);
 			}
+
+			// auto mode は撮影の間隔ではなく、自分の間隔 (7 秒) で動く
+			app.Key(Keys.Escape);
+			app.ListKey(Keys.Control | Keys.A);
+			App.Pump(500);
+			Assert.Equal("list_box", app.Phase);
+			app.ListKey(Keys.Down);
 		}
 	}
 
