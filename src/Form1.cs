@@ -1906,6 +1906,9 @@ class Form1 : Form
 		if (this.menu_sw && e.Y > 25)
 		{
 			this.remove_menu();
+			// Mono leaves the focus with the removed menu or slider; the session's keys go to the form.
+			if (this.phase == "question" || this.phase == "answer")
+				this.Focus();
 		}
 		else if ((!this.menu_sw) && e.Y < 25)
 		{

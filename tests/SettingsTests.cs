@@ -77,3 +77,20 @@ public class SettingsTests
 		}
 	}
 }
+
+public class MenuFocusTests
+{
+	[Fact]
+	public void In_a_session_the_form_takes_the_keys_back_when_the_menu_leaves_after_a_settings_dialog()
+	{
+		using (var app = new App(("a.txt", "apple\nq.\na.\n\ndog\nq.\na.\n\n")))
+		{
+			app.Start();
+			app.Open("a.txt");
+			App.OnDialog(d => App.Press(d, "OK"));
+			app.Menu("文字色");
+			app.Call("WM_MOVE", app.Form, new MouseEventArgs(MouseButtons.None, 0, 100, 300, 0));
+			Assert.True(app.Form.Focused);
+		}
+	}
+}
