@@ -3925,6 +3925,7 @@ class Form1 : Form
 		}
 
 		//☆☆☆☆☆☆☆☆☆☆ ↑↑kigou_trim↑↑ ☆☆☆☆☆☆☆☆☆☆
+		if (this.search_word_list.Count == 0) this.search_word_list = null;
 		this.reset0();
 	}
 	/// <summary>

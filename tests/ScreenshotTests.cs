@@ -58,4 +58,19 @@ public class ScreenshotTests
 			Assert.Equal(new[] { "a.txt" }, app.ListBox.Items.Cast<string>().ToArray());
 		}
 	}
+
+	[Fact]
+	public void OCR_of_a_screen_with_no_long_word_leaves_the_full_list_and_the_search_screen_opens()
+	{
+		using (var app = new App(("a.txt", "elephants\nq.\na.\n\n"), ("b.txt", "dog\nq.\na.\n\n")))
+		{
+			app.Start();
+			var task = (Task)app.Call("screen_shot_ocr", MediaTests.Text("big cat dog"));
+			App.WaitFor(() => task.IsCompleted);
+			Assert.Null(task.Exception);
+			Assert.Equal(new[] { "a.txt", "b.txt" }, app.ListBox.Items.Cast<string>().OrderBy(x => x).ToArray());
+			app.Menu("検索");
+			Assert.Equal("search", app.Phase);
+		}
+	}
 }
