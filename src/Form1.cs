@@ -3100,6 +3100,7 @@ class Form1 : Form
 			problem_amount = (int)(problem_amount * 1.25);
 			if (problem_amount >= Global.problem_amount * 2)
 			{
+				File.WriteAllLines(this.full_path, Global.blocks_to_lines(this.data_block_list.OrderBy(x => x.original_index).ToList()));
 				break;
 			}
 		}

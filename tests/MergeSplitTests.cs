@@ -29,4 +29,20 @@ public class MergeSplitTests
 			Assert.Equal(new[] { "b.txt", "c(1).txt", "c.txt" }, app.ListBox.Items.Cast<string>().OrderBy(n => n).ToArray());
 		}
 	}
+
+	[Fact]
+	public void Cards_that_find_no_room_in_the_other_files_stay_alone_in_the_small_file()
+	{
+		var b = Cards("b1", "b2", "b3", "b4", "b5", "b6", "b7", "b8", "b9");
+		using (var app = new App(("a.txt", "one\nq.\na.\n×××××××××○\ntwo\nq.\na.\n×××××××××○\n"), ("b.txt", b),
+			("ini.ini", "[問題数]\n何回連続して正解したら墓地に落とすか=2\n１ファイルにはいってる問題数どれぐらいにしときたいか=6\n")))
+		{
+			app.Start();
+			App.OnDialog(d => App.Press(d, "OK"));
+			app.Open("a.txt");
+			Assert.Equal("list_box", app.Phase);
+			Assert.Equal(b + "one\nq.\na.\n×××××××××○\n", app.Read("b.txt"));
+			Assert.Equal("two\nq.\na.\n×××××××××○\n", app.Read("a.txt"));
+		}
+	}
 }
