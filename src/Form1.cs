@@ -2095,7 +2095,7 @@ class Form1 : Form
 				}
 				// One grave file per year and month ("yyMM"), appended to across sessions.
 				File.AppendAllLines(".\\墓地\\" + this.date_string() + ".txt", lines);
-				update_hashtable(".\\墓地\\" + this.date_string() + ".txt", lines.ToList());
+				update_hashtable(".\\墓地\\" + this.date_string() + ".txt", File.ReadAllLines(".\\墓地\\" + this.date_string() + ".txt").ToList());
 			}
 			if (this.summon_block_list.Count > 0)
 			{
@@ -2103,7 +2103,7 @@ class Form1 : Form
 				File.AppendAllLines(Global.summon_file, lines);
 				if (!is_summon_file(full_path))
 				{
-					update_hashtable(Global.summon_file, lines.ToList());
+					update_hashtable(Global.summon_file, File.ReadAllLines(Global.summon_file).ToList());
 				}
 			}
 		}
@@ -2261,7 +2261,7 @@ class Form1 : Form
 	private void grave_summon()
 	{
 		string[] lines, draw_lines;
-		if (Global.notepad_exists(Path.GetFileName(full_path)))
+		if (Global.notepad_exists(Path.GetFileName(Global.summon_file)))
 		{
 			//ファイルがメモ帳で開かれていたら終了
 			return;
@@ -2292,7 +2292,7 @@ class Form1 : Form
 				block_list.Remove(block_list[0]);
 			}
 			draw_lines = Global.blocks_to_lines(data_block_list);
-			File.WriteAllLines(this.full_path, draw_lines);
+			File.WriteAllLines(Global.summon_file, draw_lines);
 			if (block_list.Count > 0)
 			{
 				lines = Global.blocks_to_lines(block_list);
