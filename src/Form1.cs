@@ -1856,7 +1856,7 @@ class Form1 : Form
 			{
 				this.setting_cancel(sender, e);
 			}
-			else if (e.KeyCode == Keys.S)
+			else if (e.KeyCode == Keys.S && (e.Modifiers & Keys.Control) == Keys.Control)
 			{
 				this.setting_change(sender, e);
 			}
@@ -2317,6 +2317,7 @@ class Form1 : Form
 			this.read_file(this.temp_path);
 			if (Global.format_error) return;
 			this.Controls.Remove(this.listBox);
+			this.Focus();
 			this.Text = Path.GetFileName(this.temp_path);
 		}
 		this.make_edit_screen(edit_type);
@@ -3290,6 +3291,7 @@ class Form1 : Form
 		this.phase = "setting";
 		this.Controls.Remove(this.listBox);
 		this.remove_menu();
+		this.Focus();
 		setting_box_list = new List<TextBox>();
 		this.SuspendLayout();
 		this.make_setting_screen();

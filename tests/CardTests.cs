@@ -32,6 +32,8 @@ public class CardTests
 			Assert.Equal("apple\nりんご\nred.\na.\n○\n", app.Read("a.txt"));
 
 			app.Menu("新しい問題を追加");
+			// 一覧を閉じたので、Esc などのキーは一覧に届かない
+			Assert.False(app.ListBox.Focused);
 			app.Get<TextBox>("word_box").Text = "cat";
 			app.Get<TextBox>("question_box").Text = "猫.";
 			app.Get<TextBox>("answer_box").Text = "cat.";

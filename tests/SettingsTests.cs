@@ -13,6 +13,10 @@ public class SettingsTests
 			app.Start();
 			app.Menu("問題数");
 			Assert.Equal("setting", app.Phase);
+			// 入力中の s では閉じない
+			app.Key(Keys.S);
+			Assert.Equal("setting", app.Phase);
+			Assert.True(app.Form.Focused);
 			app.Get<TextBox>("setting_box_1").Text = "7";
 			app.Get<TextBox>("setting_box_3").Text = "5";
 			App.ChooseFile(System.IO.Path.Combine(app.Dir, "c.txt"));
