@@ -1710,7 +1710,7 @@ class Form1 : Form
 		{
 			Global.fontSize++;
 		}
-		else if (e.Delta < 0)
+		else if (e.Delta < 0 && Global.fontSize > 1)
 		{
 			Global.fontSize--;
 		}

@@ -78,6 +78,9 @@ public class SettingsTests
 			Assert.Equal(21, Global.fontSize);
 			Assert.Equal(3, app.Get<TrackBar>("trackBar").Value);
 			Assert.Equal(0.7, app.Form.Opacity, 2);
+			Global.fontSize = 1;
+			app.Call("WM_WHEEL", app.Form, new MouseEventArgs(MouseButtons.None, 0, 0, 0, -120));
+			Assert.Equal(1, Global.fontSize);
 		}
 	}
 }
