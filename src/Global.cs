@@ -873,10 +873,9 @@ static class Global
     public static string kigou_to_hankaku(string str)
     {
         // Maps by position to hankaku; the two strings must stay aligned one-to-one. The
-        // long-vowel mark ー also becomes '-', so katakana long vowels turn into hyphens after this
-        // runs.
-        var zenkaku     = "＝＋ー－＊×／÷（）［］＜＞！？｛｝、、，。．＃＄＾＠；：＿｜’‘”￥％＆　";
-        var hankaku     = "=+--**//()[]<>!?{},,,..#$^@;:_|'`\"\\%& ";
+        // long-vowel mark ー stays, as katakana sound matching needs it.
+        var zenkaku     = "＝＋－＊×／÷（）［］＜＞！？｛｝、、，。．＃＄＾＠；：＿｜’‘”￥％＆　";
+        var hankaku     = "=+-**//()[]<>!?{},,,..#$^@;:_|'`\"\\%& ";
         for (int i = 0; i < zenkaku.Length; i++)
         {
             if (str.IndexOf(zenkaku[i]) != -1)

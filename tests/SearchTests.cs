@@ -18,6 +18,7 @@ public class SearchTests
 		// カタカナと英語は音が似ていれば一致する(あいまい検索のとき)
 		Assert.True(Global.word_in_str("テスト", Terms(("or", "test")), true));
 		Assert.False(Global.word_in_str("テスト", Terms(("or", "test")), false));
+		Assert.True(Global.word_in_str("コーヒー", Terms(("or", "カーヒー"))));
 	}
 
 	static string[] Listed(App app) => app.ListBox.Items.Cast<string>().OrderBy(x => x).ToArray();
