@@ -53,7 +53,7 @@ public class Ocr
         {
             // Reads the entire file into memory and closes it, so the returned stream does not
             // keep the file open.
-            var stream = new FileStream(path, FileMode.Open);
+            var stream = new FileStream(path, FileMode.Open, FileAccess.Read);
             var bytes = new byte[stream.Length];
             stream.Read(bytes, 0, (int)stream.Length);
             stream.Close();

@@ -100,6 +100,13 @@ public class MediaTests
 			app.Open("a.txt");
 			Assert.True(Shows(app.Render(), Global.hilightColor));
 			Assert.Empty(Global.ocr_state_dict);
+
+			// 他のプログラムが開いている画像も読める
+			var path = Path.Combine(app.Dir, "image", "x.png");
+			using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+			{
+				Assert.Equal(File.ReadAllBytes(path), new Ocr().path_to_memorystream(path).ToArray());
+			}
 		}
 	}
 
