@@ -870,10 +870,10 @@ class Form1 : Form
 	{
 		if (this.phase != "question" && this.phase != "answer") return;
 		Graphics g = e.Graphics;
-		SolidBrush black = new SolidBrush(Global.fontColor);
-		SolidBrush hilight = new SolidBrush(Global.hilightColor);
-		SolidBrush hashtag = new SolidBrush(Global.hashtagColor);
-		SolidBrush hover = new SolidBrush(Global.hoverColor);
+		using SolidBrush black = new SolidBrush(Global.fontColor);
+		using SolidBrush hilight = new SolidBrush(Global.hilightColor);
+		using SolidBrush hashtag = new SolidBrush(Global.hashtagColor);
+		using SolidBrush hover = new SolidBrush(Global.hoverColor);
 		//ハッシュタグ用の座標格納リストを
 		//文章を表示する直前に再初期化しないとwhileの終了判定がだめだめ
 		hash_tag_pos_list = new List<hash_tag_pos>();
@@ -3569,7 +3569,7 @@ class Form1 : Form
 			"ＭＳ ゴシック");
 		temp = NativeMethods.read_ini("文字色", "fontStyle",
 			"0");
-		int num = this.string_to_int(14, temp);
+		int num = this.string_to_int(0, temp);
 		Global.fontStyle = (FontStyle)Enum.ToObject(typeof(FontStyle), num);
 		Global.font = new System.Drawing.Font(Global.fontName, Global.fontSize, Global.fontStyle);
 		temp = NativeMethods.read_ini("文字色", "背景の色",
@@ -3866,13 +3866,14 @@ class Form1 : Form
 	private async Task screen_shot_ocr(Bitmap bitmap)
 	{
 		var ocr_result = await this.get_ocr_result(bitmap);
+		bitmap.Dispose();
 		int i = 0;
 		string ocr_text = ocr_result.Text;
 		bool prev_space = false;
 		// When at least 34% of the characters are spaces, the OCR probably put a space between
 		// every character; one space of each pair is removed. Example: "a b c" has 2 spaces in 5
-		// characters, 40%. An empty OCR text makes this division throw.
-		if ((ocr_text.Length - ocr_text.Replace(" ", "").Length) * 100 / ocr_text.Length >= 34)
+		// characters, 40%.
+		if (ocr_text.Length > 0 && (ocr_text.Length - ocr_text.Replace(" ", "").Length) * 100 / ocr_text.Length >= 34)
 		{
 			while (i < ocr_text.Length)
 			{
