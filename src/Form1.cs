@@ -2362,7 +2362,8 @@ class Form1 : Form
 		this.remove_edit_screen();
 		if (this.previous_phase == "list_box")
 		{
-			var lines = Global.blocks_to_lines(this.data_block_list);
+			// read_file put the cards in score order; the file keeps its own order.
+			var lines = Global.blocks_to_lines(this.data_block_list.OrderBy(x => x.original_index).ToList());
 			System.IO.File.WriteAllLines(this.temp_path, lines);
 			this.listBox = null;
 			this.make_listbox();

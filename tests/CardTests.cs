@@ -7,7 +7,7 @@ public class CardTests
 	[Fact]
 	public void Edit_copy_delete_and_add_cards()
 	{
-		using (var app = new App(("a.txt", "apple\nq.\na.\n\ndog\nq.\na.\n○\n")))
+		using (var app = new App(("a.txt", "apple\nq.\na.\n\ndog\nq.\na.\n○\n"), ("b.txt", "x\nq.\na.\n○\ny\nq.\na.\n\n")))
 		{
 			app.Start();
 			app.Open("a.txt");
@@ -31,6 +31,8 @@ public class CardTests
 			Assert.Equal("list_box", app.Phase);
 			Assert.Equal("apple\nりんご\nred.\na.\n○\n", app.Read("a.txt"));
 
+			// 一覧から追加すると、ファイルの順はそのまま
+			app.ListBox.SelectedItem = "b.txt";
 			app.Menu("新しい問題を追加");
 			// 一覧を閉じたので、Esc などのキーは一覧に届かない
 			Assert.False(app.ListBox.Focused);
@@ -39,7 +41,7 @@ public class CardTests
 			app.Get<TextBox>("answer_box").Text = "cat.";
 			App.MouseClick(app.Get<Button>("append_button"));
 			Assert.Equal("list_box", app.Phase);
-			Assert.Equal("apple\nりんご\nred.\na.\n○\ncat\n猫.\ncat.\n\n", app.Read("a.txt"));
+			Assert.Equal("x\nq.\na.\n○\ny\nq.\na.\n\ncat\n猫.\ncat.\n\n", app.Read("b.txt"));
 		}
 	}
 }
